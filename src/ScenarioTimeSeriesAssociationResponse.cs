@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace FendaVia.Influx.Scenario;
+
+/// <summary>
+/// API response for one scenario; Series is filled once in the constructor and keeps the order in
+/// which the kinds are added.
+/// </summary>
+public class ScenarioTimeSeriesAssociationResponse
+{
+    #region Properties
+
+    public Guid ScenarioId { get; set; }
+    public Guid? ParentScenarioId { get; set; }
+    public string ScenarioName { get; set; }
+    /// <summary>
+    /// Initialised here so the constructor can append without a null check.
+    /// </summary>
+    public List<TimeSeriesInformationResponse> Series { get; set; } = new();
+
+    #endregion
+
+    #region Constructors
+
+    public ScenarioTimeSeriesAssociationResponse(ScenarioTimeSeriesAssociation information)
+    {
+        ScenarioId = information.ScenarioId;
+        ParentScenarioId = information.ParentScenarioId;
+        ScenarioName = information.ScenarioName;
+        // Order matters to consumers: copied, then editable, then model-result, then calculated
+        // series. Each item carries the same kind string used for the lookup, so the kind appears
+        // in the response.
+        Series.AddRange(information.GetTimeSeriesForType("CopiedSerie").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "CopiedSerie")));
+        Series.AddRange(information.GetTimeSeriesForType("EditableSerie").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "EditableSerie")));
+        Series.AddRange(information.GetTimeSeriesForType("ModelResult").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "ModelResult")));
+        Series.AddRange(information.GetTimeSeriesForType("CalculatedSerie").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "CalculatedSerie")));
+    }
+
+    #endregion
+}
