@@ -2,7 +2,6 @@ using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Influx.Entities.Models;
 using FendaVia.Influx.Scenario.MultiScenario;
-using FendaVia.Influx.Scenario.PredefinedScenarios;
 
 namespace FendaVia.Influx.Scenario.MultiScenario;
 

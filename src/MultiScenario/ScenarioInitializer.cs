@@ -7,6 +7,7 @@ using FendaVia.Influx.Execution;
 using FendaVia.Influx.SpecializedRepositories;
 
 namespace FendaVia.Influx.Scenario.MultiScenario;
+using Simulation = FendaVia.Em2s.Execution.Simulation;
 
 /// <summary>
 /// Registers one simulation per non-default scenario and one shared simulation for all default

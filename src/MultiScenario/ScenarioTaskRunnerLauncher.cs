@@ -2,7 +2,6 @@ using FendaVia.Influx.Entities;
 using FendaVia.Influx.Entities.Models;
 using FendaVia.Influx.Execution;
 using FendaVia.Influx.Scenario.MultiScenario;
-using FendaVia.Influx.Scenario.PredefinedScenarios;
 
 namespace FendaVia.Influx.Scenario.MultiScenario;
 

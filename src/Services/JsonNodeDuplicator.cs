@@ -8,7 +8,7 @@ namespace FendaVia.Influx.Scenario.Services
     /// </summary>
     public static class JsonNodeDuplicator
     {
-        public static TNode CopyNode<TNode>(TNode node) where TNode : JsonNode
+        public static TNode CopyNode<TNode>(this TNode node) where TNode : JsonNode
         {
             // Copies by running the node back through the serializer, so the copy has no parent
             // and can be attached elsewhere.

@@ -280,7 +280,7 @@ namespace FendaVia.Influx.Scenario.Services
 
             var simulations = await repository.InfluxUserSimulation
                                                .Include(s => s.Simulation)
-                                               .Where(e => !e.Deleted && !e.ReadOnly && (includeSubScenarios || e.ParentSimulationId is null))
+                                               .Where(e => !e.Deleted && !e.ReadOnly && (includeSubScenarios || e.ParentSimulationId == null))
                                                .ToListAsync()
                                                .ConfigureAwait(false);
 

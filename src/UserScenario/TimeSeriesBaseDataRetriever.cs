@@ -6,15 +6,6 @@ using System.Linq;
 namespace FendaVia.Influx.Scenario.UserScenario;
 
 /// <summary>
-/// Reads the forecast made at forecastTime for a series over a time range.
-/// </summary>
-interface IForecastDataRetriever<TSeries, TValue>
-    where TSeries : TimeSeriesBase<TValue>
-{
-    Task<ForecastDataSamples<TValue>> GetForecastDataSamplesAsync(TSeries serie, DateTime startTime, DateTime endTime, DateTime forecastTime, CancellationToken cancellationToken);
-}
-
-/// <summary>
 /// Renvoie les forecasts disponibles à la forecastTime, en reportant la valeur précédente au début de la période
 /// </summary>
 /// <typeparam name="TSeries"></typeparam>
