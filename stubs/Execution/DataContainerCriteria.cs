@@ -20,7 +20,7 @@ namespace FendaVia.Influx.Execution.Containers.DataContainerCriteria
     public abstract class InfluxTimeSeriesDataContainerCriteriaProviderBase : IInfluxTimeSeriesDataContainerCriteriaProvider
     {
         /// <summary>Name of the real-time (default) data container.</summary>
-        public string DefaultContainerName => "RealTime";
+        public string DefaultContainerName => FendaVia.Em2s.TimeSeries.TimeSeriesDataContainerManager.DefaultContainerName;
 
         public abstract InfluxTimeSeriesDataContainerCriteria GetDataContainerCriteria();
     }

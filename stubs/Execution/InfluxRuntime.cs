@@ -60,6 +60,7 @@ namespace FendaVia.Influx.Module
             mvc = services.AddControllers();
             executionSetup = new ExecutionApplicationModuleSetup(services);
             ConfigurationSetup = new ConfigurationApplicationModuleSetup();
+            services.AddSingleton(ConfigurationSetup);
             Features = new RuntimeFeatures();
         }
 
@@ -131,6 +132,7 @@ namespace FendaVia.Influx.Module
                 logger.LogInformation("Hook {Hook}", call);
             }
 
+            Lordetro.Em2s.Application.Configurator.ConfiguratorRegistry.ApplyBuilders(Features, app.Services);
             var factory = app.Services.GetRequiredService<SpecializedRepositoriesFactory>();
             factory.EnsureCreated();
             logger.LogInformation("Database schema ready in {Path}", factory.DatabasePath);
