@@ -3,8 +3,8 @@ namespace FendaVia.Influx.Scenario
     using FendaVia.Influx.Execution;
     using System;
     /// <summary>
-    /// Builds the task snapshots returned by GetTasks. IsRunning is always false in both overloads,
-    /// so callers cannot tell running from queued tasks by that flag alone.
+    /// Builds the task snapshots returned by GetTasks. IsRunning is false for queued tasks and true
+    /// for running ones.
     /// </summary>
     internal static class ScenarioTaskInfoFactory
     {
@@ -31,7 +31,7 @@ namespace FendaVia.Influx.Scenario
                 SimulationId = scenarioTask.SimulationId,
                 TaskDescription = scenarioTask.TaskName,
                 ForecastTime = scenarioTask.ForecastTime,
-                IsRunning = false,
+                IsRunning = true,
                 Progress = taskProgress,
                 Type = scenarioTask.NotificationName,
                 IsCompleted = scenarioTask.IsCompleted,

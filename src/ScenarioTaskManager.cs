@@ -241,7 +241,7 @@ namespace FendaVia.Influx.Scenario
                             {
                                 saveChanges = true;
                                 simulation.Deleted = true;
-                                TraceSource.TraceInformation(UserScenarioResource.SimulationIsMarkedForDelete.FormatCurrentCulture(simulation.Simulation.Name));
+                                TraceSource.TraceInformation(UserScenarioResource.SimulationIsMarkedForDelete.FormatCurrentCulture(simulation.Simulation.Name, simulation.SimulationId));
                             }
                         }
                         // Expired flags are saved before any data is purged, so a scenario
@@ -256,7 +256,7 @@ namespace FendaVia.Influx.Scenario
                         // purge never completed.
                         foreach (InfluxUserSimulationDatabase simulation in simulations.Where(s => s.Deleted).ToList())
                         {
-                            TraceSource.TraceInformation(UserScenarioResource.StartOfSimulationPurge.FormatCurrentCulture(simulation.Simulation.Name));
+                            TraceSource.TraceInformation(UserScenarioResource.StartOfSimulationPurge.FormatCurrentCulture(simulation.Simulation.Name, DateTime.SpecifyKind(simulation.Time, DateTimeKind.Utc) + this.entityStore.GetEntity<UserScenarioTemplate>(simulation.TemplateId).RetentionDuration, DateTime.UtcNow));
                             FendaVia.Em2s.Execution.Simulation simu = this.simulationManager.Get(new FendaVia.Em2s.Execution.SimulationCriteria() { SimulationId = simulation.Simulation.Id }).Single();
                             var scenario = this.influxSimulationManager.GetInfluxSimulationUserScenario(simu.Id);
                             // Time series are purged before the simulation record is deleted,

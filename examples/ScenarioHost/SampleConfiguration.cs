@@ -40,9 +40,12 @@ public class SampleConfiguration
 
         RainfallRun.Parent = RainfallModel;
         RainfallRun.Timeout = TimeSpan.FromMinutes(5);
+        RainfallRun.RunHistoryToKeep = TimeSpan.FromDays(1);
+        RainfallRun.Hindcast = TimeSpan.FromHours(1);
         RainfallRun.InfluxScheduler.Enable = true;
         RainfallRun.Inputs.Add(RainSource);
         RainSource.Parent = RainfallRun;
+        RainSource.RainfallInput = RainInput;
         RainInput.TimeSeries = Rain;
         RainArea.AttachedProperties[typeof(RainSetting)] = new RainSetting { RainfallModel = RainfallModel };
         RainArea.AttachedProperties[typeof(NetRainSetting)] = new NetRainSetting { Enable = true, RunoffCoefficient = 0.5 };
@@ -68,6 +71,9 @@ public class SampleConfiguration
     public ScalarTimeSeries RawRain { get; } = new() { Name = "Catchment raw rain" };
     public ScalarTimeSeries NetRain { get; } = new() { Name = "Catchment net rain" };
 
+    /// <summary>A calculated series: computed from Discharge (a link of the time-series dependency graph).</summary>
+    public ScalarTimeSeries DischargeVolume { get; } = new() { Name = "Discharge volume" };
+
     public DataEditForm InflowForm { get; } = new() { Name = "Inflow form" };
 
     public SampleModel InitializationModel { get; }
@@ -92,7 +98,13 @@ public class SampleConfiguration
     {
         store.Add(Rain, Inflow, Level, Overflow, Discharge, RawRain, NetRain, InflowForm,
             InitializationModel, ComputeModel, SubScenarioModel, ScenarioModel, Template, SubScenario,
-            DefaultScenario, DryScenario, WetScenario, RainfallModel, RainfallRun, RainInput, RainSource, RainArea);
+            DefaultScenario, DryScenario, WetScenario, RainfallModel, RainfallRun, RainInput, RainSource, RainArea, DischargeVolume);
+        store.TimeSeriesDependencyGraph.AddDependency(Discharge, DischargeVolume);
+        foreach (var entity in store.Entities)
+        {
+            // The same configuration keeps the same ids from one start to the next, as a stored configuration does.
+            entity.Id = new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(entity.GetType().Name + "/" + entity.Name)));
+        }
     }
 
     /// <summary>

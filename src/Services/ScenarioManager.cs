@@ -108,9 +108,9 @@ namespace FendaVia.Influx.Scenario.Services
         public async Task<InfluxSimulationUserScenario> CreateAndInitializeUserScenarioAsync(UserScenarioInfo userScenario,
             CancellationToken cancellationToken = default)
         {
-            // This can return null when the repository creates nothing, and the next line would
-            // then throw NullReferenceException.
             var userSimulation = await CreateUserScenarioAsync(userScenario);
+            if (userSimulation is null)
+                return null;
 
             userSimulation.SimulationIdToCopy = userScenario.SimulationIdToCopy;
 

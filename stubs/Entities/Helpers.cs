@@ -99,8 +99,8 @@ namespace FendaVia.Em2s
 
     public static class TraceSourceExtensions
     {
-        /// <summary>A trace source of that name, tracing every level to its listeners.</summary>
-        public static TraceSource Create(string name) => new TraceSource(name, SourceLevels.All);
+        /// <summary>A trace source of that name, tracing every level to the host's console.</summary>
+        public static TraceSource Create(string name) => new TraceSource(name, SourceLevels.All) { Listeners = { new ConsoleTraceListener() } };
 
         public static void TraceError(this TraceSource source, string message) =>
             source.TraceEvent(TraceEventType.Error, 0, message);

@@ -8,7 +8,7 @@ namespace FendaVia.Influx.SpecializedRepositories
     public class SimulationDatabase
     {
         public int Id { get; set; }
-        public string Name { get; set; } = string.Empty;
+        public string? Name { get; set; } = string.Empty;
         public int ConfigurationVersionId { get; set; }
         public InfluxUserSimulationDatabase? InfluxUserSimulation { get; set; }
     }
@@ -20,9 +20,9 @@ namespace FendaVia.Influx.SpecializedRepositories
         public SimulationDatabase Simulation { get; set; } = null!;
         public Guid TemplateId { get; set; }
         public DateTime Time { get; set; }
-        public string Description { get; set; } = string.Empty;
-        public string UserLoginName { get; set; } = string.Empty;
-        public string UserFullName { get; set; } = string.Empty;
+        public string? Description { get; set; } = string.Empty;
+        public string? UserLoginName { get; set; } = string.Empty;
+        public string? UserFullName { get; set; } = string.Empty;
         public bool Initialized { get; set; }
         public bool AssignedToRealTime { get; set; }
         public bool Deleted { get; set; }

@@ -13,10 +13,12 @@ namespace FendaVia.Influx.Scenario.Tests.Support;
 public sealed class SampleHost : IAsyncDisposable
 {
     private readonly string databasePath;
+    private readonly bool keepDatabase;
 
-    private SampleHost(string databasePath, InfluxRuntime runtime, WebApplication app, SampleConfiguration sample)
+    private SampleHost(string databasePath, bool keepDatabase, InfluxRuntime runtime, WebApplication app, SampleConfiguration sample)
     {
         this.databasePath = databasePath;
+        this.keepDatabase = keepDatabase;
         Runtime = runtime;
         App = app;
         Sample = sample;
@@ -28,7 +30,8 @@ public sealed class SampleHost : IAsyncDisposable
     public SampleConfiguration Sample { get; }
     public HttpClient Client { get; }
 
-    public static async Task<SampleHost> StartAsync(string? databasePath = null)
+    /// <param name="configure">Called before the modules load, to add to the runtime's entity store or change the sample.</param>
+    public static async Task<SampleHost> StartAsync(string? databasePath = null, Action<InfluxRuntime, SampleConfiguration>? configure = null, bool keepDatabase = false)
     {
         databasePath ??= Path.Combine(Path.GetTempPath(), $"scenario-tests-{Guid.NewGuid():N}.sqlite");
         var builder = WebApplication.CreateBuilder();
@@ -37,9 +40,10 @@ public sealed class SampleHost : IAsyncDisposable
         builder.Configuration["Influx:CurrentUser"] = "operator";
         var runtime = new InfluxRuntime(builder);
         var sample = new SampleConfiguration();
+        configure?.Invoke(runtime, sample);
         var app = await ExampleHost.BuildAsync(runtime, sample);
         await app.StartAsync();
-        return new SampleHost(databasePath, runtime, app, sample);
+        return new SampleHost(databasePath, keepDatabase, runtime, app, sample);
     }
 
     public T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
@@ -64,6 +68,9 @@ public sealed class SampleHost : IAsyncDisposable
         await App.StopAsync();
         await App.DisposeAsync();
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        File.Delete(databasePath);
+        if (!keepDatabase)
+        {
+            File.Delete(databasePath);
+        }
     }
 }
