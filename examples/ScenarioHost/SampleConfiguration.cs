@@ -99,12 +99,13 @@ public class SampleConfiguration
         store.Add(Rain, Inflow, Level, Overflow, Discharge, RawRain, NetRain, InflowForm,
             InitializationModel, ComputeModel, SubScenarioModel, ScenarioModel, Template, SubScenario,
             DefaultScenario, DryScenario, WetScenario, RainfallModel, RainfallRun, RainInput, RainSource, RainArea, DischargeVolume);
-        store.TimeSeriesDependencyGraph.AddDependency(Discharge, DischargeVolume);
         foreach (var entity in store.Entities)
         {
             // The same configuration keeps the same ids from one start to the next, as a stored configuration does.
             entity.Id = new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(entity.GetType().Name + "/" + entity.Name)));
         }
+
+        store.TimeSeriesDependencyGraph.AddDependency(Discharge, DischargeVolume); // after the ids are set: the graph keeps ids
     }
 
     /// <summary>

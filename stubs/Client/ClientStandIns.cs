@@ -7,12 +7,13 @@ namespace FendaVia.Influx.Client
     public static class ClientStandIns
     {
         /// <summary>
-        /// Adds the rainfall computation service. The dashboard JSON needs no MVC option: the data-source
-        /// discriminator is handled by the converter declared on <see cref="DataSourceBase"/>.
+        /// Adds the rainfall computation service, and the data-source discriminator converter to the MVC JSON options
+        /// (the client JSON of dashboards and details pages is read and written with them).
         /// </summary>
         public static IServiceCollection AddClientStandIns(this IServiceCollection services)
         {
             services.AddSingleton<IRainfallComputationService, RainfallComputationService>();
+            services.Configure<Microsoft.AspNetCore.Mvc.JsonOptions>(options => options.JsonSerializerOptions.Converters.Add(new DataSourceJsonConverter()));
             return services;
         }
     }

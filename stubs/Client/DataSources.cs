@@ -9,9 +9,10 @@ namespace FendaVia.Influx.Client
 {
     /// <summary>
     /// Base of the data sources of chart series and table widgets. In JSON each one carries its kind in the
-    /// "type" property (any position in the object): "scalarTimeSeries", "udScalarTimeSeries" or "sourcesTable".
+    /// "type" property (any position in the object): "scalarTimeSeries", "udScalarTimeSeries", "attachedTimeSeries" or
+    /// "sourcesTable". The host reads and writes them with <see cref="DataSourceJsonConverter"/>, one of the MVC JSON
+    /// options' converters.
     /// </summary>
-    [JsonConverter(typeof(DataSourceJsonConverter))]
     public abstract class DataSourceBase
     {
         [JsonPropertyName("type")]
@@ -29,6 +30,7 @@ namespace FendaVia.Influx.Client
         {
             ["scalarTimeSeries"] = typeof(ScalarTimeSeriesDataSource),
             ["udScalarTimeSeries"] = typeof(UDScalarTimeSeriesDataSource),
+            ["attachedTimeSeries"] = typeof(AttachedTimeSeriesDataSource),
             ["sourcesTable"] = typeof(SourcesTableDataSource),
         };
 

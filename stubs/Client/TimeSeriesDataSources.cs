@@ -67,6 +67,19 @@ namespace FendaVia.Influx.TimeSeries
         public bool IsQueryForecastData() => QueryForecastData;
     }
 
+    /// <summary>
+    /// The series an entity has attached under a tag (e.g. a catchment's raw rain), shown once per simulation when
+    /// MultiScenarioDisplay is set: {"type":"attachedTimeSeries","entityId":"...","tag":"RawRain","multiScenarioDisplay":true}.
+    /// </summary>
+    public class AttachedTimeSeriesDataSource : DataSourceBase, ISimulationDataSource, IMultiScenarioDisplayDataSource
+    {
+        public Guid EntityId { get; set; }
+
+        public string? Tag { get; set; }
+
+        public bool MultiScenarioDisplay { get; set; }
+    }
+
     /// <summary>A scalar serie of user data, optionally pinned to one scenario.</summary>
     public class UDScalarTimeSeriesDataSource : ScalarTimeSeriesDataSource
     {

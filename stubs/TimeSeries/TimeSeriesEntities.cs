@@ -38,13 +38,17 @@ namespace FendaVia.Em2s.TimeSeries
     /// <summary>
     /// A series of TValue samples. Reads and saves go through the DI-registered routers, so they address the ambient
     /// simulation (InfluxAsyncQueryOptions) or real time; the overloads taking a container use that container.
-    /// <see cref="Source"/> writes straight to real time.
+    /// <see cref="Source"/> writes straight to real time; for an output series of a model in the entity store it is a
+    /// <see cref="ModelSource{TValue}"/>.
     /// </summary>
     public abstract class TimeSeriesBase<TValue> : TimeSeriesBase, ITimeSeries<TValue>
     {
         private ITimeSeriesSource<TValue>? source;
 
-        public ITimeSeriesSource<TValue>? Source => source ??= new RealTimeSource<TValue>(this);
+        public ITimeSeriesSource<TValue>? Source => source ??=
+            HostServices.Get<IExecutionEntityStore>().GetEntities<FendaVia.Influx.Entities.Model>().Any(m => m.OutputTimeSeries.Contains(this))
+                ? new ModelSource<TValue>(this)
+                : new RealTimeSource<TValue>(this);
 
         /// <summary>The valid, not missing value in force at the time (last such sample at or before it), or null.</summary>
         public Task<DataSample<TValue>?> GetValidDataSampleAsync(DateTime time)
@@ -166,5 +170,10 @@ namespace FendaVia.Em2s.TimeSeries
                 : HostServices.Get<TimeSeriesManager>().SaveDataSamplesAsync([new TimeSeriesDataSamples<TValue>(timeSeries, samples)], RealTime);
 
         private static TimeSeriesDataContainer RealTime => HostServices.Get<TimeSeriesDataContainerManager>().Default;
+    }
+
+    /// <summary>The source of a series a model computes: writes go to real time like any other source.</summary>
+    public class ModelSource<TValue>(TimeSeriesBase<TValue> timeSeries) : RealTimeSource<TValue>(timeSeries), FendaVia.Influx.TimeSeries.IModelDataSource
+    {
     }
 }
