@@ -4,6 +4,7 @@ using System.Text.Json;
 using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ForecastData;
+using FendaVia.Influx.Execution;
 using FendaVia.Influx.Scenario.Services;
 using FendaVia.Influx.Scenario.Tests.Support;
 using FendaVia.Influx.Scenario.UserScenario;
@@ -24,14 +25,20 @@ public class PresetTests
         var source = await CreateAsync(host, "Storm A");
         var edited = source.SimulationTime.AddHours(-1);
         await WriteInAsync(source.Id, host.Sample.Inflow, edited, 77);
+        var hindcastStart = source.SimulationTime - host.Sample.Template.HindcastHorizon;
+        await WriteInAsync(source.Id, host.Sample.Inflow, hindcastStart.AddMinutes(-3), 55);
+        using (InfluxAsyncQueryOptions.Capture())
+        {
+            InfluxAsyncQueryOptions.SetSimulation(source.Id);
+            await host.Sample.Inflow.DeleteDataSamplesAsync(new DataSamplesDeletionCriteria(hindcastStart, hindcastStart), default);
+        }
 
         var preset = await CreatePresetAsync(host, "Preset 1", source.Id);
 
         Assert.True(preset.IsReadOnly);
         Assert.Equal(source.SimulationTime, preset.SimulationTime);
         Assert.Equal([77.0], Stored(host, preset, host.Sample.Inflow, edited));
-        var hindcastStart = source.SimulationTime - host.Sample.Template.HindcastHorizon;
-        Assert.Single(Stored(host, preset, host.Sample.Inflow, hindcastStart));
+        Assert.Equal([55.0], Stored(host, preset, host.Sample.Inflow, hindcastStart));
         var forecastTime = host.Get<TimeSeriesStore>().GetForecastTimes(preset.ScenarioContainer.Id, host.Sample.Inflow.Id, DateTime.MinValue, DateTime.MaxValue);
         Assert.Equal([source.SimulationTime], forecastTime);
 

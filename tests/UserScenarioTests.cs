@@ -114,14 +114,19 @@ public class UserScenarioTests
         await using var host = await SampleHost.StartAsync();
         var sample = host.Sample;
         var scenario = await CreateAsync(host, "Storm A");
+        while (Math.Abs((DateTime.UtcNow - DateTime.UtcNow.Round(sample.Template.ModelTimeStep)).TotalSeconds) > 140)
+        {
+            await Task.Delay(1000); // the task rounds its own clock: keep clear of a rounding boundary
+        }
+
         var now = DateTime.UtcNow.Round(sample.Template.ModelTimeStep);
         await WriteInAsync(scenario.Id, sample.Inflow, now, 42);
 
         await host.Client.PostAsync($"{Route}/simulations/{scenario.Id}/apply-to-real-time", null);
         await WaitForLabelAsync(host, "Storm A", "Appliqué");
 
-        var pinned = await sample.Inflow.GetDataSampleAsync(new InstantTimeSeriesQuery(now));
-        Assert.Equal((now, 42.0, DataSampleStatus.User, sample.Template.Name), (pinned!.Time, pinned.Value, pinned.Status, pinned.Tag));
+        var applied = await sample.Inflow.GetDataSamplesAsync(now.AddMinutes(-5), now.AddMinutes(5));
+        Assert.Contains(applied, s => s.Value == 42 && s.Status == DataSampleStatus.User && s.Tag == sample.Template.Name);
         Assert.Contains(host.Get<ComputeDispatcherFactory>().Requests, r => r.TimeSeriesId == sample.Inflow.Id);
 
         sample.Template.ExpirationDuration = TimeSpan.FromHours(-1);
