@@ -38,6 +38,7 @@ public sealed class SampleHost : IAsyncDisposable
         builder.WebHost.UseTestServer();
         builder.Configuration["Influx:DatabasePath"] = databasePath;
         builder.Configuration["Influx:CurrentUser"] = "operator";
+        builder.Configuration["Influx:DataDirectory"] = Path.ChangeExtension(databasePath, null);
         var runtime = new InfluxRuntime(builder);
         var sample = new SampleConfiguration();
         configure?.Invoke(runtime, sample);
@@ -71,6 +72,10 @@ public sealed class SampleHost : IAsyncDisposable
         if (!keepDatabase)
         {
             File.Delete(databasePath);
+            if (Directory.Exists(Path.ChangeExtension(databasePath, null)))
+            {
+                Directory.Delete(Path.ChangeExtension(databasePath, null), recursive: true);
+            }
         }
     }
 }
