@@ -82,6 +82,7 @@ public class UserScenarioTests
         var columns = details.GetProperty("columnsDefinition").EnumerateArray().ToList();
         Assert.Equal([0, 1, 2, 3], columns.Select(c => c.GetProperty("id").GetInt32()));
         Assert.Equal(older.Id, columns[0].GetProperty("simulationId").GetInt32());
+        Assert.Equal(["Operator", "Operational", "Predefined", "Predefined"], columns.Select(c => c.GetProperty("scenarioColumnType").GetString()));
         Assert.Equal(JsonValueKind.Null, columns[1].GetProperty("simulationId").ValueKind);
         Assert.Equal(TimeSpan.FromHours(6), TimeSpan.Parse(details.GetProperty("timeContext").GetProperty("hindcastHorizon").GetString()!));
 

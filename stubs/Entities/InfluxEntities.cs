@@ -41,10 +41,31 @@ namespace FendaVia.Influx
         Task<IUserScenarioInfo?> GetUserScenarioInfoAsync(int simulationId);
     }
 
-    /// <summary>Marks a controller serialized with the host's Newtonsoft.Json conventions (a plain marker here).</summary>
+    /// <summary>
+    /// Serializes the results of the controller it marks with Newtonsoft.Json (camel case, the types' own Newtonsoft
+    /// converters such as StringEnumConverter), while other controllers keep System.Text.Json.
+    /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
-    public class NewtonsoftJsonConventionAttribute : Attribute
+    public class NewtonsoftJsonConventionAttribute : Attribute, Microsoft.AspNetCore.Mvc.Filters.IResultFilter
     {
+        private static readonly Microsoft.AspNetCore.Mvc.Formatters.NewtonsoftJsonOutputFormatter Formatter = new(
+            Microsoft.AspNetCore.Mvc.NewtonsoftJson.JsonSerializerSettingsProvider.CreateSerializerSettings(),
+            System.Buffers.ArrayPool<char>.Shared,
+            new Microsoft.AspNetCore.Mvc.MvcOptions(),
+            new Microsoft.AspNetCore.Mvc.MvcNewtonsoftJsonOptions());
+
+        public void OnResultExecuting(Microsoft.AspNetCore.Mvc.Filters.ResultExecutingContext context)
+        {
+            if (context.Result is Microsoft.AspNetCore.Mvc.ObjectResult result)
+            {
+                result.Formatters.Add(new Microsoft.AspNetCore.Mvc.Formatters.StringOutputFormatter());
+                result.Formatters.Add(Formatter);
+            }
+        }
+
+        public void OnResultExecuted(Microsoft.AspNetCore.Mvc.Filters.ResultExecutedContext context)
+        {
+        }
     }
 
     public static class InfluxEnvironment
