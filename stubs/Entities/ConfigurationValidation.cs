@@ -70,8 +70,6 @@ namespace FendaVia.Em2s.Configuration
 
         /// <summary>Warnings carry no type (Type is null).</summary>
         public List<ConfigurationValidationMessage> Warnings { get; } = new();
-
-        public bool IsValid => Errors.Count == 0;
     }
 
     /// <summary>

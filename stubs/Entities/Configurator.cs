@@ -106,18 +106,6 @@ namespace Lordetro.Em2s.Configuration.Services
     {
         private readonly Dictionary<Type, FormTypeMetadata> types = new();
 
-        /// <summary>The declared forms, one per type, in first-declaration order.</summary>
-        public IReadOnlyList<FormTypeMetadata> Types
-        {
-            get
-            {
-                lock (types)
-                {
-                    return types.Values.ToList();
-                }
-            }
-        }
-
         /// <summary>The form declared for the type, or null.</summary>
         public FormTypeMetadata? Get(Type entityType)
         {

@@ -3,6 +3,7 @@ using FendaVia.Em2s.Hierarchies;
 using Lordetro.Em2s.Application.Authorization;
 using Lordetro.Em2s.Configuration.Services;
 using Microsoft.Extensions.DependencyInjection;
+using static FendaVia.Em2s.StandInRegistration;
 
 namespace FendaVia.Em2s
 {
@@ -16,13 +17,10 @@ namespace FendaVia.Em2s
         public static IServiceCollection AddEntityStandIns(this IServiceCollection services)
         {
             ArgumentNullException.ThrowIfNull(services);
-            services.AddSingleton<AuthorizationChecker>();
-            services.AddSingleton<IAuthorizationChecker>(sp => sp.GetRequiredService<AuthorizationChecker>());
+            AddBoth<IAuthorizationChecker, AuthorizationChecker>(services);
             services.AddSingleton<IHierarchyService, HierarchyService>();
-            services.AddSingleton<FormMetadataService>();
-            services.AddSingleton<IFormMetadataService>(sp => sp.GetRequiredService<FormMetadataService>());
-            services.AddSingleton<ConfigurationTreeService>();
-            services.AddSingleton<IConfigurationTreeService>(sp => sp.GetRequiredService<ConfigurationTreeService>());
+            AddBoth<IFormMetadataService, FormMetadataService>(services);
+            AddBoth<IConfigurationTreeService, ConfigurationTreeService>(services);
             return services;
         }
     }

@@ -48,12 +48,11 @@ namespace Lordetro.Em2s.Application.Authorization
     }
 
     /// <summary>
-    /// The current user's permissions as a set: nothing is granted until the host calls <see cref="GrantAll"/> or
-    /// <see cref="Grant"/>. The single area of the stand-in hierarchy means a permission holds on every area.
+    /// The current user's permissions as a set: nothing is granted until the host calls <see cref="GrantAll"/>.
+    /// The single area of the stand-in hierarchy means a permission holds on every area.
     /// </summary>
     public class AuthorizationChecker : IAuthorizationChecker
     {
-        private readonly HashSet<string> granted = new(StringComparer.Ordinal);
         private readonly HashSet<string> revoked = new(StringComparer.Ordinal);
         private readonly object sync = new();
         private bool allGranted;
@@ -68,22 +67,11 @@ namespace Lordetro.Em2s.Application.Authorization
             }
         }
 
-        public void Grant(string permission)
-        {
-            ArgumentNullException.ThrowIfNull(permission);
-            lock (sync)
-            {
-                granted.Add(permission);
-                revoked.Remove(permission);
-            }
-        }
-
         public void Revoke(string permission)
         {
             ArgumentNullException.ThrowIfNull(permission);
             lock (sync)
             {
-                granted.Remove(permission);
                 revoked.Add(permission);
             }
         }
@@ -93,7 +81,7 @@ namespace Lordetro.Em2s.Application.Authorization
         {
             lock (sync)
             {
-                return !revoked.Contains(permission) && (allGranted || granted.Contains(permission));
+                return !revoked.Contains(permission) && allGranted;
             }
         }
 

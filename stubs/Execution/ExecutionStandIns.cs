@@ -6,6 +6,7 @@ using FendaVia.Influx.Execution;
 using FendaVia.Influx.SpecializedRepositories;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using static FendaVia.Em2s.StandInRegistration;
 
 namespace FendaVia.Influx.Module
 {
@@ -39,14 +40,6 @@ namespace FendaVia.Influx.Module
             AddBoth<IEquipmentConstraintManager, EquipmentConstraintManager>(services);
             AddBoth<ICustomServicesManager, CustomServicesManager>(services);
             return services;
-        }
-
-        private static void AddBoth<TService, TImplementation>(IServiceCollection services)
-            where TService : class
-            where TImplementation : class, TService
-        {
-            services.AddSingleton<TImplementation>();
-            services.AddSingleton<TService>(sp => sp.GetRequiredService<TImplementation>());
         }
     }
 }

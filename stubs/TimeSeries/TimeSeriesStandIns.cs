@@ -6,6 +6,7 @@ using FendaVia.Influx.Em2sExtensions.TimeSeries;
 using FendaVia.Influx.SpecializedRepositories;
 using Lordetro.Em2s.Application.TimeSeries;
 using Microsoft.Extensions.DependencyInjection;
+using static FendaVia.Em2s.StandInRegistration;
 
 namespace FendaVia.Em2s.TimeSeries
 {
@@ -21,23 +22,15 @@ namespace FendaVia.Em2s.TimeSeries
             services.AddSingleton<TimeSeriesStore>();
             services.AddSingleton<TimeSeriesManager>();
             services.AddSingleton<TimeSeriesForecastDataManager>();
-            AddSingleton<ITimeSeriesDataContainerManager, TimeSeriesDataContainerManager>(services);
-            AddSingleton<ITimeSeriesManager, InfluxTimeSeriesManager>(services);
-            AddSingleton<ITimeSeriesForecastDataManager, InfluxForecastTimeSeriesManager>(services);
-            AddSingleton<IInfluxSimulationManager, InfluxSimulationManager>(services);
-            AddSingleton<ITimeSeriesByDataContainerRepository, TimeSeriesByDataContainerRepository>(services);
-            AddSingleton<IPurgeTimeSeriesRepository, PurgeTimeSeriesRepository>(services);
-            AddSingleton<IInfluxForecastsSqlRepositoryFactory, InfluxForecastsSqlRepositoryFactory>(services);
-            AddSingleton<IComputeDispatcherFactory, ComputeDispatcherFactory>(services);
+            AddBoth<ITimeSeriesDataContainerManager, TimeSeriesDataContainerManager>(services);
+            AddBoth<ITimeSeriesManager, InfluxTimeSeriesManager>(services);
+            AddBoth<ITimeSeriesForecastDataManager, InfluxForecastTimeSeriesManager>(services);
+            AddBoth<IInfluxSimulationManager, InfluxSimulationManager>(services);
+            AddBoth<ITimeSeriesByDataContainerRepository, TimeSeriesByDataContainerRepository>(services);
+            AddBoth<IPurgeTimeSeriesRepository, PurgeTimeSeriesRepository>(services);
+            AddBoth<IInfluxForecastsSqlRepositoryFactory, InfluxForecastsSqlRepositoryFactory>(services);
+            AddBoth<IComputeDispatcherFactory, ComputeDispatcherFactory>(services);
             return services;
-        }
-
-        private static void AddSingleton<TService, TImplementation>(IServiceCollection services)
-            where TService : class
-            where TImplementation : class, TService
-        {
-            services.AddSingleton<TImplementation>();
-            services.AddSingleton<TService>(provider => provider.GetRequiredService<TImplementation>());
         }
     }
 }
