@@ -36,6 +36,9 @@ public class UserScenarioTests
         Assert.Equal("Name should be unique.", await again.Content.ReadAsStringAsync());
         var nameless = await host.Client.PostAsJsonAsync(Route, new { description = "", templateId = sample.Template.Id });
         Assert.Equal(HttpStatusCode.BadRequest, nameless.StatusCode);
+        var undescribed = await host.Client.PostAsJsonAsync(Route, new { name = "Bar N", templateId = sample.Template.Id });
+        Assert.Equal(HttpStatusCode.NoContent, undescribed.StatusCode);
+        await WaitForLabelAsync(host, "Bar N", "Initialisé");
     }
 
     [Fact]

@@ -12,7 +12,7 @@ namespace FendaVia.Influx.Scenario.UserScenario
         public string Name { get; init; }
 
         [DataMember]
-        public string Description { get; init; }
+        public string? Description { get; init; }
 
         [Required, DataMember]
         public Guid TemplateId { get; init; }
