@@ -85,18 +85,12 @@ namespace FendaVia.Em2s
         }
     }
 
-    /// <summary>Display name of an entity class or property, read from a resource class's static property.</summary>
+    /// <summary>Display name of an entity class or property, named by a resource class and key (nothing here reads it).</summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
     public class LocalizableDisplayNameAttribute : Attribute
     {
         public LocalizableDisplayNameAttribute(Type resourceType, string resourceName)
         {
-            ResourceType = resourceType;
-            ResourceName = resourceName;
         }
-
-        public Type ResourceType { get; }
-
-        public string ResourceName { get; }
     }
 }

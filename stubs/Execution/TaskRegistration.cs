@@ -136,7 +136,6 @@ namespace FendaVia.Influx.Execution
                     await launcher.RunTaskAsync(registered.Task, context, stopping.Token).ConfigureAwait(false);
                 }
 
-                registered.LastRunEnd = DateTime.UtcNow;
                 registered.RunCount++;
             }
             finally
@@ -163,8 +162,6 @@ namespace FendaVia.Influx.Execution
 
             /// <summary>Runs that ended without an exception.</summary>
             public int RunCount { get; internal set; }
-
-            public DateTime? LastRunEnd { get; internal set; }
 
             internal Timer? Timer { get; set; }
         }
