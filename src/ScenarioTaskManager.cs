@@ -203,6 +203,7 @@ namespace FendaVia.Influx.Scenario
                     {
                         // Clearing the whole list is correct only because at most one task runs at
                         // a time.
+                        this.runningTasks.ForEach(t => t.Dispose());
                         this.runningTasks.Clear();
                     }
 

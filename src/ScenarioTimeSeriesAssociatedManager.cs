@@ -108,9 +108,9 @@ internal class ScenarioTimeSeriesAssociatedManager : IScenarioTimeSeriesAssociat
 
 		var scenarioTimeSeries = scenario.GetAllTimeSeries();
 
-		// Inner join on Id keeps only input series that belong to the scenario; an input series
-		// matching several scenario entries with the same Id appears once per match.
-		var authorizedTimeSeries = timeSeries.Join(scenarioTimeSeries,
+		// Inner join on Id keeps only input series that belong to the scenario; a series listed in
+		// several categories of the scenario still matches once.
+		var authorizedTimeSeries = timeSeries.Join(scenarioTimeSeries.DistinctBy(s => s.Id),
 		                                           i => i.Id,
 		                                           scenarioTimeSeries => scenarioTimeSeries.Id,
 		                                           (sample, scenarioSeries) => sample)

@@ -15,12 +15,12 @@ namespace FendaVia.Influx.Scenario.Tests;
 /// <summary>Issue 8: the registered IScenarioViewService adapts dashboards and details pages to compared simulations.</summary>
 public class ScenarioViewTests
 {
-    // A chart (scalar Inflow forecast serie, an entity-attached serie, a UD serie pinned to a scenario) and a table.
+    // A chart (scalar Inflow forecast serie, an entity-attached serie with null options, a UD serie pinned to a scenario) and a table.
     private const string Dashboard = """
         {"title":"Storm network",@restrict"widgets":[
           {"widgetTypeName":"chart-widget","configuration":{"chartConfiguration":{"groups":[{"series":[
             {"name":"Inflow","dataSource":{"type":"scalarTimeSeries","timeSeriesId":"@Inflow","queryForecastData":true,"multiScenarioDisplay":true},"visualOptions":{"color":"#111111"}},
-            {"displayName":"Raw rain","dataSource":{"type":"attachedTimeSeries","entityId":"@Area","tag":"RawRain","multiScenarioDisplay":true}},
+            {"displayName":"Raw rain","dataSource":{"type":"attachedTimeSeries","entityId":"@Area","tag":"RawRain","multiScenarioDisplay":true},"visualOptions":null,"style":null},
             {"displayName":"Rain (dry)","dataSource":{"type":"udScalarTimeSeries","timeSeriesId":"@Rain","scenarioId":"@Dry","multiScenarioDisplay":true}}
           ]}]}}},
           {"widgetTypeName":"sources-table-widget","configuration":{"dataSource":{"type":"sourcesTable","columns":[

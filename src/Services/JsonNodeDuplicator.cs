@@ -20,7 +20,7 @@ namespace FendaVia.Influx.Scenario.Services
         /// </summary>
         public static JsonObject CreateJsonNodeIfNotExist(this JsonObject jObject, string nodeName)
         {
-            if (!jObject.ContainsKey(nodeName))
+            if (jObject[nodeName] is null)
             {
                 jObject[nodeName] = new JsonObject();
             }

@@ -246,6 +246,10 @@ namespace FendaVia.Influx.Scenario.Services
                 ParentSimulationId = null,
                 SubScenarioId = Guid.Empty
             }, cancellationToken);
+            if (simulation is null)
+            {
+                throw new InvalidOperationException((string)LocalizableString.FromFormatCurrentCulture(UserScenarioResource.ErrorMessageShouldBeUnique, new object[] { preset.Name }));
+            }
 
             var influxSimulationUserScenario = ConvertToInfluxSimulationUserScenario(simulation);
             influxSimulationManager.AddSimulation(influxSimulationUserScenario);

@@ -62,9 +62,9 @@ namespace FendaVia.Influx.Scenario.UserScenario
             ITimeSeriesByDataContainerRepository timeSeriesByDataContainerRepository
         )
         {
-            // A count of int.MaxValue never blocks in practice, so this does not serialize
-            // concurrent pushes.
-            semaphoreSlim = new SemaphoreSlim(int.MaxValue);
+            // A count of one serializes concurrent pushes, so two pushes for the same new series
+            // cannot both insert a row.
+            semaphoreSlim = new SemaphoreSlim(1);
             this.specializedRepositoriesFactory = specializedRepositoriesFactory;
 
             this.scenarioContainer = scenarioContainer;

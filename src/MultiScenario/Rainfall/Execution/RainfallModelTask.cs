@@ -106,7 +106,7 @@ namespace FendaVia.Influx.Scenario.MultiScenario.Rainfall.Execution
             // token.
             if (executionContext.Parameters == null)
             {
-                var tokenSource = new System.Threading.CancellationTokenSource();
+                using var tokenSource = new System.Threading.CancellationTokenSource();
                 tokenSource.CancelAfter(rainfallExecutionConfiguration.Timeout);
 
                 tasks.Add(Task.Delay(rainfallExecutionConfiguration.Timeout, executionContext.CancellationToken));
