@@ -14,20 +14,20 @@ public static class EntitiesValidationHelper
     {
         Em2s.ValidationHelper.IsNotNull(dataEditForms, nameof(dataEditForms));
 
-        var allTsTimeSeries = dataEditForms
+        var allTimeSeries = dataEditForms
             .SelectMany(form => form.GetScalarTimeSeries())
             .ToList();
 
         // Additional series are merged in before grouping so that a clash between a form and an
         // extra series is reported too.
-        allTsTimeSeries.AddRange(additionalTimeSeries);
+        allTimeSeries.AddRange(additionalTimeSeries);
 
         // Time series are grouped by their own equality, so one error is added per duplicated
         // series, not per extra occurrence; an empty input adds nothing.
-        foreach (var item in allTsTimeSeries
+        foreach (var item in allTimeSeries
             .GroupBy(x => x)
             .Where(group => group.Count() > 1)
-            .Select(entity => entity.Key!))
+            .Select(group => group.Key!))
         {
             context.AddError(new ObjectValidationError(ObjectValidationErrorType.ConflictWith,
                 ScenarioResourceUI.ErrorDuplicationMessage.FormatCurrentCulture(item.GetFullName() ?? string.Empty)));

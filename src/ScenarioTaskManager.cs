@@ -258,14 +258,14 @@ namespace FendaVia.Influx.Scenario
                         foreach (InfluxUserSimulationDatabase simulation in simulations.Where(s => s.Deleted).ToList())
                         {
                             TraceSource.TraceInformation(UserScenarioResource.StartOfSimulationPurge.FormatCurrentCulture(simulation.Simulation.Name, DateTime.SpecifyKind(simulation.Time, DateTimeKind.Utc) + this.entityStore.GetEntity<UserScenarioTemplate>(simulation.TemplateId).RetentionDuration, DateTime.UtcNow));
-                            FendaVia.Em2s.Execution.Simulation simu = this.simulationManager.Get(new FendaVia.Em2s.Execution.SimulationCriteria() { SimulationId = simulation.Simulation.Id }).Single();
-                            var scenario = this.influxSimulationManager.GetInfluxSimulationUserScenario(simu.Id);
+                            FendaVia.Em2s.Execution.Simulation em2sSimulation = this.simulationManager.Get(new FendaVia.Em2s.Execution.SimulationCriteria() { SimulationId = simulation.Simulation.Id }).Single();
+                            var scenario = this.influxSimulationManager.GetInfluxSimulationUserScenario(em2sSimulation.Id);
                             // Time series are purged before the simulation record is deleted,
                             // while the scenario's container reference can still be looked up.
                             this.purgeTimeSeriesRepository.PurgeDataContainer(scenario.ScenarioContainer, this.cancellationTokenSource.Token);
-                            this.simulationManager.Delete(simu);
-                            this.influxSimulationManager.RemoveSimulation(simu.Id);
-                            this.equipmentConstraintManager.DeleteWorksiteDataContainer(simu.Id);
+                            this.simulationManager.Delete(em2sSimulation);
+                            this.influxSimulationManager.RemoveSimulation(em2sSimulation.Id);
+                            this.equipmentConstraintManager.DeleteWorksiteDataContainer(em2sSimulation.Id);
                             TraceSource.TraceInformation(UserScenarioResource.EndOfSimulationPurge.FormatCurrentCulture(simulation.Simulation.Name));
                         }
                     }

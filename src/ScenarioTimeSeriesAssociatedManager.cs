@@ -112,17 +112,17 @@ internal class ScenarioTimeSeriesAssociatedManager : IScenarioTimeSeriesAssociat
 		// several categories of the scenario still matches once.
 		var authorizedTimeSeries = timeSeries.Join(scenarioTimeSeries.DistinctBy(s => s.Id),
 		                                           i => i.Id,
-		                                           scenarioTimeSeries => scenarioTimeSeries.Id,
-		                                           (sample, scenarioSeries) => sample)
+		                                           s => s.Id,
+		                                           (series, scenarioSeries) => series)
 		                                     .ToList();
 		// Warnings are written only when at least one series was dropped, one per rejected series.
 		if (authorizedTimeSeries.Count != timeSeries.Count())
 		{
 			// Except uses the series' own equality, so an input holding the same series twice may
 			// log it once.
-			foreach (var timeSeries1 in timeSeries.Except(authorizedTimeSeries))
+			foreach (var rejectedTimeSeries in timeSeries.Except(authorizedTimeSeries))
 			{
-				traceSource.TraceWarning($"Timeseries {timeSeries1.Id} can't be updated on scenario container {scenarioContainer.Name} (#{scenarioContainer.Id})");
+				traceSource.TraceWarning($"Timeseries {rejectedTimeSeries.Id} can't be updated on scenario container {scenarioContainer.Name} (#{scenarioContainer.Id})");
 			}
 		}
 

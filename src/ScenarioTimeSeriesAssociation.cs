@@ -45,21 +45,21 @@ public class ScenarioTimeSeriesAssociation
 
 	public void AddDependencies(ITimeSeriesDependencyGraph dependencyGraph)
 	{
-		var alreadyProcessedTimeseries = new List<ITimeSeriesBase>();
+		var sourceTimeSeries = new List<ITimeSeriesBase>();
 
 		// Derived series are cleared first so repeated calls rebuild them rather than grow them.
 		timeSeriesByType[ScenarioTimeSeriesAssociatedManager.CalculatedSerie].Clear();
 
 		// Derived series are excluded as sources, so only direct targets of the other series are
 		// added, not targets of targets.
-		var timeSeriresInScenario = timeSeriesByType.Keys.Where(key => key != ScenarioTimeSeriesAssociatedManager.CalculatedSerie);
+		var sourceTypes = timeSeriesByType.Keys.Where(key => key != ScenarioTimeSeriesAssociatedManager.CalculatedSerie);
 
-		foreach (var key in timeSeriresInScenario)
+		foreach (var key in sourceTypes)
 		{
-			alreadyProcessedTimeseries.AddRange(timeSeriesByType[key]);
+			sourceTimeSeries.AddRange(timeSeriesByType[key]);
 		}
 		
-		foreach (var timeseries in alreadyProcessedTimeseries)
+		foreach (var timeseries in sourceTimeSeries)
 		{
 			// Only TimeSeriesBase instances are looked up in the dependency graph; other series
 			// contribute no targets.

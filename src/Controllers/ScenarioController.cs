@@ -81,11 +81,11 @@ public class ScenarioController : ControllerBase
             .Select(simulation =>
             {
                 // SingleOrDefault throws if two valid user scenarios share a simulation id.
-                var simulationInfo = validUserScenarios.SingleOrDefault(v => v.SimulationId == simulation.Id);
+                var userScenario = validUserScenarios.SingleOrDefault(v => v.SimulationId == simulation.Id);
                 return new SimulationInfo(simulation)
                 {
-                    StartDate = simulationInfo?.StartTime,
-                    EndDate = simulationInfo?.EndTime,
+                    StartDate = userScenario?.StartTime,
+                    EndDate = userScenario?.EndTime,
                     EntityId = simulation.Template.Id
                 };
             });
@@ -101,10 +101,10 @@ public class ScenarioController : ControllerBase
     {
         // Each association is projected to just its scenario id and name.
         IEnumerable<ScenarioResponseBase> response = scenarioTimeSeriesAssociationManager.GetAll()
-           .Select(etsa => new ScenarioResponseBase
+           .Select(association => new ScenarioResponseBase
            {
-               Id = etsa.ScenarioId,
-               Name = etsa.ScenarioName
+               Id = association.ScenarioId,
+               Name = association.ScenarioName
            });
 
         return Ok(response);

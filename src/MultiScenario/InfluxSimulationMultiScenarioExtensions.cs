@@ -16,8 +16,8 @@ namespace FendaVia.Influx.Scenario.MultiScenario
 
         internal static bool HasComputeModel(this ScenarioEntity scenario, Guid entityId)
         {
-            // Compares the model's Id; the lambda parameter is a model, not a configuration.
-            return scenario.ComputeModels != null && scenario.ComputeModels.Any(conf => conf.Id == entityId);
+            // Compares the model's Id.
+            return scenario.ComputeModels != null && scenario.ComputeModels.Any(model => model.Id == entityId);
         }
     }
 }

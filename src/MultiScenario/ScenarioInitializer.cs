@@ -98,9 +98,9 @@ public sealed class ScenarioInitializer
 			yield return parent.Id;
 		}
 
-		foreach (var runConfig in scenario.ComputeModels)
+		foreach (var computeModel in scenario.ComputeModels)
 		{
-			yield return runConfig.Id;
+			yield return computeModel.Id;
 		}
         
 	}

@@ -21,23 +21,23 @@ public sealed class ScenarioTaskRunnerLauncher : ITaskRunnerLauncher
 		Em2s.ValidationHelper.IsNotNull(executionContext);
 		// Tasks with neither a run configuration nor a Model find no scenario and run once.
 		var entityId = FindEntityId(taskToExecute);
-		var multiModels = new List<InfluxSimulationMultiScenario>();
+		var multiScenarios = new List<InfluxSimulationMultiScenario>();
 		if (entityId.HasValue)
 		{
-			multiModels = this.influxSimulationManager.GetSimulations()
+			multiScenarios = this.influxSimulationManager.GetSimulations()
 			                  .OfType<InfluxSimulationMultiScenario>()
 			                  .Where(m => m.Scenarios != null && m.Scenarios.Any(s => s.HasModelConfiguration(entityId.Value) || s.HasComputeModel(entityId.Value)))
 			                  .ToList();
 		}
 		// With no matching scenario the task runs a single time in the current context.
-		if (multiModels.Count == 0)
+		if (multiScenarios.Count == 0)
 		{
 			return Task.Run(() => { taskToExecute.Execute(executionContext); }, cancellationToken);
 		}
 
 		// Otherwise the task runs in parallel, once per scenario simulation that uses the entity,
 		// each with its own progress subtask.
-		return Task.WhenAll(multiModels
+		return Task.WhenAll(multiScenarios
 			.Select(s =>
 			{
 				var subProgress = executionContext.Progress.CreateSubTask(s.DisplayName, 1);

@@ -28,12 +28,12 @@ public class MultiScenarioChartModifier
     {
         // The list is materialised so each serie keeps its position, which is written into the
         // entry as Index and ties it back to the JSON array element.
-        var chartSeriesDuplicationInformationsAsync = await GetChartSeriesDuplicationInformationsAsync(chartSeries.ToList(), simulations);
+        var duplicationInformations = await GetChartSeriesDuplicationInformationsAsync(chartSeries.ToList(), simulations);
 
         var jsonArray = jsonNode.AsArray();
 
         var duplicator = new ChartSeriesJsonNodeDuplicator();
-        duplicator.DuplicateSeries(jsonArray, chartSeriesDuplicationInformationsAsync);
+        duplicator.DuplicateSeries(jsonArray, duplicationInformations);
     }
 
     private async Task<List<ChartSerieDuplicationInformation>> GetChartSeriesDuplicationInformationsAsync(List<ChartSerie> chartSeries, IInfluxSimulation[] simulations)
@@ -65,17 +65,17 @@ public class MultiScenarioChartModifier
     {
         // Only simulation-backed data sources are repeated per scenario; anything else stays a
         // single serie.
-        var singleSerieTimeSeries = chartSerie.DataSource as ISimulationDataSource;
-        if (singleSerieTimeSeries == null)
+        var simulationDataSource = chartSerie.DataSource as ISimulationDataSource;
+        if (simulationDataSource == null)
         {
             return false;
         }
-        var simulationDataSource = singleSerieTimeSeries as UDScalarTimeSeriesDataSource;
-        if (simulationDataSource != null)
+        var udScalarDataSource = simulationDataSource as UDScalarTimeSeriesDataSource;
+        if (udScalarDataSource != null)
         {
             // A UD scalar source already pinned to a scenario shows that scenario only, so
             // repeating it for others is refused.
-            if (simulationDataSource.ScenarioId.HasValue)
+            if (udScalarDataSource.ScenarioId.HasValue)
                 return false;
         }
 
@@ -105,26 +105,26 @@ public class MultiScenarioChartModifier
         var noChangeToCurrentSerie = true;
         foreach (var simulation in simulationsUsedByDataSource)
         {
-            string overrideSerieDisplayName = null;
+            string serieName = null;
             // With a Name set, the scenario label goes into Name and DisplayName is kept; without
             // one it goes into DisplayName, e.g. "Flow" becomes "Flow - Scenario B".
             if (!string.IsNullOrEmpty(chartSerie.Name))
             {
-                overrideSerieDisplayName = chartSerie.Name + " - " + simulation.DisplayName;
+                serieName = chartSerie.Name + " - " + simulation.DisplayName;
             }
 
-            var detailSerieDisplayNameDisplayName = chartSerie.DisplayName;
+            var serieDisplayName = chartSerie.DisplayName;
             if (string.IsNullOrEmpty(chartSerie.Name))
             {
-                detailSerieDisplayNameDisplayName = chartSerie.DisplayName + " - " + simulation.DisplayName;
+                serieDisplayName = chartSerie.DisplayName + " - " + simulation.DisplayName;
             }
 
             var information = new ChartSerieDuplicationInformation()
             {
                 Index = serieIndex,
                 SimulationId = simulation.Id,
-                Name = overrideSerieDisplayName,
-                DisplayName = detailSerieDisplayNameDisplayName,
+                Name = serieName,
+                DisplayName = serieDisplayName,
                 ShowInLegend = true,
                 Readonly = true,
             };
@@ -154,7 +154,7 @@ public class MultiScenarioChartModifier
     private async Task<List<IInfluxSimulation>> GetValidSimulationsForTimeSeries(IScalarTimeSeriesDataSource dataSource, IInfluxSimulation[] simulations)
     {
         var results = new List<IInfluxSimulation>();
-        var calculateValidSimulation = simulations.ToList();
+        var candidateSimulations = simulations.ToList();
 
         #region REMOVE SIMULATION TIMESERIESCONTAINER MISMATCH
         // The context uses the current time in seconds, so the resolved time series can depend on
@@ -166,7 +166,7 @@ public class MultiScenarioChartModifier
         if (scalarTimeSeries != null)
         {
             var containersIds = await timeSeriesByDataContainerRepository.GetContainersIdByTimeSeriesIdAsync(scalarTimeSeries.Id);
-            calculateValidSimulation = simulations.Where(s => containersIds.Contains(s.TimeSeriesDataContainer.Id)).ToList();
+            candidateSimulations = simulations.Where(s => containersIds.Contains(s.TimeSeriesDataContainer.Id)).ToList();
         }
         #endregion
 
@@ -174,7 +174,7 @@ public class MultiScenarioChartModifier
 
         // Only multi-scenario simulations are checked for time mode; ForecastObservation counts
         // for both forecast and observed queries.
-        foreach (var simulation in calculateValidSimulation.OfType<InfluxSimulationMultiScenario>())
+        foreach (var simulation in candidateSimulations.OfType<InfluxSimulationMultiScenario>())
         {
             if (isForecastQuery && simulation.Scenarios.Any(s => s.ScenarioType == Entities.TimeMode.Future || s.ScenarioType == Entities.TimeMode.ForecastObservation))
             {
@@ -190,7 +190,7 @@ public class MultiScenarioChartModifier
         // are appended after all multi-scenario matches.
         if (isForecastQuery)
         {
-            results.AddRange(calculateValidSimulation.OfType<InfluxSimulationUserScenario>());
+            results.AddRange(candidateSimulations.OfType<InfluxSimulationUserScenario>());
         }
 
         return results;

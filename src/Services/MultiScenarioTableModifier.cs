@@ -117,9 +117,9 @@ namespace FendaVia.Influx.Scenario.Services
 					duplicationInformations.Where(x => x.ColumnIndex == i);
 				if (columnsToDuplicate.Any())
 				{
-					var duplicateColumn = columns[i].AsObject();
-					UpdateOriginalColumn(duplicateColumn, mainSimulationDisplayName);
-					duplicatedColumns.AddRange(DuplicateColumn(duplicateColumn, columnsToDuplicate));
+					var originalColumn = columns[i].AsObject();
+					UpdateOriginalColumn(originalColumn, mainSimulationDisplayName);
+					duplicatedColumns.AddRange(DuplicateColumn(originalColumn, columnsToDuplicate));
 				}
 			}
 
@@ -129,13 +129,13 @@ namespace FendaVia.Influx.Scenario.Services
 			}
 		}
 
-		static void UpdateOriginalColumn(JsonObject duplicateColumn, string mainSimulationDisplayName)
+		static void UpdateOriginalColumn(JsonObject originalColumn, string mainSimulationDisplayName)
 		{
 			// The original column becomes the main simulation's entry: its name moves to
 			// groupName, so original and copies share one group. The "name" value must be a string
 			// or GetValue throws.
-			duplicateColumn["groupName"] = duplicateColumn["name"].GetValue<string>();
-			duplicateColumn["name"] = mainSimulationDisplayName;
+			originalColumn["groupName"] = originalColumn["name"].GetValue<string>();
+			originalColumn["name"] = mainSimulationDisplayName;
 		}
 
 		static List<JsonObject> DuplicateColumn(JsonObject originalColumn,

@@ -46,13 +46,13 @@ namespace FendaVia.Influx.Scenario.Services
             }
 
             // Recursive call, inspecting all tree branches down to nodes.
-            foreach (var children in node)
+            foreach (var property in node)
             {
-                if (children.Value is JsonObject)
+                if (property.Value is JsonObject)
                 {
-                    await InspectJsonNodeAsync(children.Value.AsObject(), simulations);
+                    await InspectJsonNodeAsync(property.Value.AsObject(), simulations);
                 }
-                else if (children.Value is JsonArray childrenAsArray)
+                else if (property.Value is JsonArray childrenAsArray)
                 {
                     foreach (var childInArray in childrenAsArray)
                     {

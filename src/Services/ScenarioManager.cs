@@ -408,7 +408,7 @@ namespace FendaVia.Influx.Scenario.Services
 
             // SingleOrDefault throws when more than one scenario is flagged as default. When none
             // is flagged, no scenario is excluded from comparison.
-            var simulationToIgnoreForComparison = store.GetEntities<ScenarioEntity>().SingleOrDefault(x => x.IsDefaultScenario);
+            var defaultScenarioEntity = store.GetEntities<ScenarioEntity>().SingleOrDefault(x => x.IsDefaultScenario);
 
             return Task.FromResult(new ScenarioDetails()
             {
@@ -420,7 +420,7 @@ namespace FendaVia.Influx.Scenario.Services
                     HindcastHorizon = TimeSpan.Zero // Not used for Operational
                 },
                 DisplaySettings = ScenarioDisplaySettingsHelpers.CreateDefaultDisplaySettingsForOperationalScenario(),
-                ColumnsDefinition = GetColumnsDefinitionFromSimulations(simulationToIgnoreForComparison?.ScenariosToIgnoreForComparison)
+                ColumnsDefinition = GetColumnsDefinitionFromSimulations(defaultScenarioEntity?.ScenariosToIgnoreForComparison)
             });
         }
 

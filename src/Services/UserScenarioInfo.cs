@@ -150,7 +150,7 @@ namespace FendaVia.Influx.Scenario.Services
         /// </summary>
         [ExcludeFromCodeCoverage]
         [OnSerializing]
-        void OnSerialized(StreamingContext context)
+        void OnSerializing(StreamingContext context)
         {
             ForecastHorizon = Convert.ToString(ForecastHorizonTimeSpan, CultureInfo.InvariantCulture);
             HindcastHorizon = Convert.ToString(HindcastHorizonTimeSpan, CultureInfo.InvariantCulture);

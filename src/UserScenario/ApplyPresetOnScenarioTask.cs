@@ -124,17 +124,17 @@ public class ApplyPresetOnScenarioTask : UserScenarioTask
     /// applicationTime and applicationTime is after simulationTime, the observed value at
     /// applicationTime starts the forecast, so it still has a value at its start.
     /// </summary>
-    private async Task SaveForecastSamplesAsync<TSeries, TValue>(TimeSeriesWithSamples<TSeries, TValue> samplesForScalarTimeSeries, DateTime applicationTime, DateTime simulationTime, TimeSpan offset, CancellationToken cancellationToken)
+    private async Task SaveForecastSamplesAsync<TSeries, TValue>(TimeSeriesWithSamples<TSeries, TValue> samplesForTimeSeries, DateTime applicationTime, DateTime simulationTime, TimeSpan offset, CancellationToken cancellationToken)
        where TSeries : TimeSeriesBase<TValue>
     {
-        if (!samplesForScalarTimeSeries.ForecastSamples.DataSamples.Any(s => s.Time <= applicationTime) && applicationTime > simulationTime)
+        if (!samplesForTimeSeries.ForecastSamples.DataSamples.Any(s => s.Time <= applicationTime) && applicationTime > simulationTime)
         {
             // The observed sample is read from the preset, then the ambient simulation is switched
             // back to the user one before saving.
             InfluxAsyncQueryOptions.SetSimulation(applyPresetContext.PresetId);
             // The forecasts to copy are not known at copy start time or before
             // Retrieve them using the values of the sample found at application time and take the forecast after this sample
-            var serieAtApplication = samplesForScalarTimeSeries.Serie as TimeSeriesBase<TValue>;
+            var serieAtApplication = samplesForTimeSeries.Serie as TimeSeriesBase<TValue>;
             var sampleAtStart = await serieAtApplication!.GetDataSampleAsync(new InstantTimeSeriesQuery(applicationTime)
             { IsValid = true, IsMissing = false, })
             .ConfigureAwait(false);
@@ -143,15 +143,15 @@ public class ApplyPresetOnScenarioTask : UserScenarioTask
             if (sampleAtStart is not null)
             {
                 var forecastedSamples = new List<DataSample<TValue>> { sampleAtStart.DuplicateWithTime(applicationTime), };
-                forecastedSamples.AddRange(samplesForScalarTimeSeries.ForecastSamples.DataSamples.Where(s => s.Time > applicationTime));
+                forecastedSamples.AddRange(samplesForTimeSeries.ForecastSamples.DataSamples.Where(s => s.Time > applicationTime));
                 var forecastSamples = new ForecastDataSamples<TValue>(new Forecast(simulationTime), forecastedSamples.ToArray());
-                await samplesForScalarTimeSeries.Serie.SaveForecastDataSamplesAsync(ApplyOffsetOnSamples(forecastSamples, offset), cancellationToken)
+                await samplesForTimeSeries.Serie.SaveForecastDataSamplesAsync(ApplyOffsetOnSamples(forecastSamples, offset), cancellationToken)
                     .ConfigureAwait(false);
             }
         }
         else
         {
-            await samplesForScalarTimeSeries.Serie.SaveForecastDataSamplesAsync(ApplyOffsetOnSamples(samplesForScalarTimeSeries.ForecastSamples, offset), cancellationToken)
+            await samplesForTimeSeries.Serie.SaveForecastDataSamplesAsync(ApplyOffsetOnSamples(samplesForTimeSeries.ForecastSamples, offset), cancellationToken)
                 .ConfigureAwait(false);
         }
     }

@@ -95,9 +95,9 @@ public class UserScenarioTaskInitialization : UserScenarioTask
         template.InitializationModels.GetTasksFromRunnables().ExecuteModels(context);
     }
 
-    private static async Task SaveTranslatedObservedAndForecastDataSamplesAsync<T>(Dictionary<TimeSeriesBase<T>, TimeSeriesDataSamplesCopy<T>> scalarInformationToCopyBySeries, IComputeDispatcher computeDispatcher)
+    private static async Task SaveTranslatedObservedAndForecastDataSamplesAsync<T>(Dictionary<TimeSeriesBase<T>, TimeSeriesDataSamplesCopy<T>> informationToCopyBySeries, IComputeDispatcher computeDispatcher)
     {
-        foreach (var (sourceTimeSeries, copyData) in scalarInformationToCopyBySeries)
+        foreach (var (sourceTimeSeries, copyData) in informationToCopyBySeries)
         {
             // write back observed data and forecast
             if (copyData.TranslatedForecastData is {DataSamples.Count:> 0})

@@ -96,7 +96,7 @@ namespace FendaVia.Influx.Scenario.UserScenario
                 {
                     foreach (TimeSeriesChange change in changes)
                     {
-                        DateTime newStarb = change.StartTime;
+                        DateTime newStart = change.StartTime;
                         DateTime newEnd = change.EndTime;
                         // SingleOrDefault throws if more than one row exists for the same
                         // simulation and series.
@@ -110,7 +110,7 @@ namespace FendaVia.Influx.Scenario.UserScenario
                             {
                                 SimulationId = simulationId,
                                 TimeSeriesId = change.TimeSeriesId,
-                                StartTime = newStarb,
+                                StartTime = newStart,
                                 EndTime = newEnd
                             });
                         }
@@ -118,7 +118,7 @@ namespace FendaVia.Influx.Scenario.UserScenario
                         {
                             // Widens the range, e.g. stored 10:00-12:00 with new 09:00-11:00
                             // becomes 09:00-12:00.
-                            if (newStarb < influxUserSimulationTimeSeriesChanges.StartTime) { influxUserSimulationTimeSeriesChanges.StartTime = newStarb; }
+                            if (newStart < influxUserSimulationTimeSeriesChanges.StartTime) { influxUserSimulationTimeSeriesChanges.StartTime = newStart; }
                             if (newEnd > influxUserSimulationTimeSeriesChanges.EndTime) { influxUserSimulationTimeSeriesChanges.EndTime = newEnd; }
                         }
                     }
@@ -133,9 +133,9 @@ namespace FendaVia.Influx.Scenario.UserScenario
         /// </summary>
         protected void AddTimeSeriesInstancesToContainer(IEnumerable<ITimeSeries> timeSeries)
         {
-            foreach (ITimeSeries id in timeSeries)
+            foreach (ITimeSeries series in timeSeries)
             {
-                timeSeriesInstances.TryAdd(id.Id, id.Id);
+                timeSeriesInstances.TryAdd(series.Id, series.Id);
             }
         }
 

@@ -268,9 +268,9 @@ namespace FendaVia.Influx.Scenario.MultiScenario.Rainfall.Execution
             foreach (RainArea rainArea in areaWithNetRain)
             {
                 // If saved as table timeseries do not save single attached properties
-                var areaAsCachementCollection = (rainArea as ModellingCatchmentCollection);
+                var areaAsCatchmentCollection = (rainArea as ModellingCatchmentCollection);
                 // Net rain is saved per catchment only. The table form is not produced here.
-                if (areaAsCachementCollection != null && areaAsCachementCollection.IsSavedAsTableTimeseries())
+                if (areaAsCatchmentCollection != null && areaAsCatchmentCollection.IsSavedAsTableTimeseries())
                 {
                     continue;
                 }
