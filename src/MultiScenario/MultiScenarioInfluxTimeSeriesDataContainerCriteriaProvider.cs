@@ -11,11 +11,9 @@ public sealed class MultiScenarioInfluxTimeSeriesDataContainerCriteriaProvider :
     {
         // A multi-scenario run reads from the default container and the "MultiScenario_"
         // container.
-        var criteria = new InfluxTimeSeriesDataContainerCriteria
+        return new InfluxTimeSeriesDataContainerCriteria
         {
             ContainersNames = new List<string> { DefaultContainerName, "MultiScenario_" }
         };
-
-        return criteria;
     }
 }

@@ -53,7 +53,7 @@ public class MultiScenarioChartModifier
             results.AddRange(serieInformations);
         }
 
-        return results; ;
+        return results;
     }
 
     /// <summary>

@@ -57,7 +57,6 @@ public class MultiScenarioClientContentModifier : IClientContentModifier
 
         // Without a simulation in the current context, the first REF simulation is used; First
         // throws if there is none.
-        var mainSimulation = currentSimulation ?? influxSimulationManager.GetSimulations().First(s => s.SimulationType == InfluxSimulationType.REF);
-        return mainSimulation;
+        return currentSimulation ?? influxSimulationManager.GetSimulations().First(s => s.SimulationType == InfluxSimulationType.REF);
     }
 }

@@ -167,12 +167,10 @@ namespace FendaVia.Influx.Scenario.Services
             // it reports which series will be skipped, not a finished result.
             taskManager.AddTask(new ApplyPresetOnScenarioTask(applyPresetContext, userSimulation));
 
-            var response = new AppliedPresetResponse
+            return new AppliedPresetResponse
             {
                 NonCopiedTimeSeries = nonCopiedTimeSeries.Select(serie => serie.GetInfluxFullName()).ToArray()
             };
-
-            return response;
         }
 
         /// <summary>

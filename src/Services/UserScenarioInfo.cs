@@ -35,20 +35,20 @@ namespace FendaVia.Influx.Scenario.Services
             UserFullName = influxUserSimulation.UserFullName;
             UserLoginName = influxUserSimulation.UserLoginName;
 
-            Initialized = ((InfluxUserSimulationStatus) influxUserSimulation.Status).ContainsFlag(InfluxUserSimulationStatus.Initialized);
+            Initialized = influxUserSimulation.Status.ContainsFlag(InfluxUserSimulationStatus.Initialized);
             // Example: forecast time 10:00 UTC with a 24-hour expiration duration counts as
             // expired from 10:00 the next day.
             HasExpired = ForecastTime + template.ExpirationDuration < DateTime.UtcNow;
             if (HasExpired)
             {
-                influxUserSimulation.Status = ((InfluxUserSimulationStatus) influxUserSimulation.Status).SetStatus(InfluxUserSimulationStatus.Expired);
+                influxUserSimulation.Status = influxUserSimulation.Status.SetStatus(InfluxUserSimulationStatus.Expired);
             }
 
 
             // Status and criticality are read after the possible Expired update, so they reflect
             // expiry.
-            Status = ((InfluxUserSimulationStatus) influxUserSimulation.Status).GetDisplayFromStatus();
-            StatusCriticity = ((InfluxUserSimulationStatus) influxUserSimulation.Status).GetStatusCriticalityFromFlag();
+            Status = influxUserSimulation.Status.GetDisplayFromStatus();
+            StatusCriticity = influxUserSimulation.Status.GetStatusCriticalityFromFlag();
         }
 
         /// <summary>

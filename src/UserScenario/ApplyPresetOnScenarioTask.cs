@@ -134,8 +134,7 @@ public class ApplyPresetOnScenarioTask : UserScenarioTask
             InfluxAsyncQueryOptions.SetSimulation(applyPresetContext.PresetId);
             // The forecasts to copy are not known at copy start time or before
             // Retrieve them using the values of the sample found at application time and take the forecast after this sample
-            var serieAtApplication = samplesForTimeSeries.Serie as TimeSeriesBase<TValue>;
-            var sampleAtStart = await serieAtApplication!.GetDataSampleAsync(new InstantTimeSeriesQuery(applicationTime)
+            var sampleAtStart = await samplesForTimeSeries.Serie.GetDataSampleAsync(new InstantTimeSeriesQuery(applicationTime)
             { IsValid = true, IsMissing = false, })
             .ConfigureAwait(false);
             InfluxAsyncQueryOptions.SetSimulation(applyPresetContext.UserSimulationId);

@@ -177,25 +177,22 @@ public class UserScenarioForecastTimeSeriesManager : UserScenarioTimeSeriesManag
         TimeSeriesDataContainer dataContainer,
         CancellationToken cancellationToken = default)
     {
-        // The list of authorized series computed here is never read afterwards in this method; the
+        // The list of authorized series computed here is discarded; the
         // filtering that matters for change tracking happens in
         // PushForecastTimeSeriesSimulationChanges against allowedTimeSeriesToCopy.
-        var allowedTimeSeries = scenarioTimeSeriesAssociatedManager.GetScenarioAuthorizedTimeSeries(templateId, timeSeriesForecastDataSamples.Select(x => x.TimeSeries), scenarioContainer);
+        scenarioTimeSeriesAssociatedManager.GetScenarioAuthorizedTimeSeries(templateId, timeSeriesForecastDataSamples.Select(x => x.TimeSeries), scenarioContainer);
 
         // Copy forecast series to time series container, similar to in UserScenarioTimeSeriesManagerBase.
         await PushForecastTimeSeriesSimulationChanges(timeSeriesForecastDataSamples, cancellationToken).ConfigureAwait(false);
 
-        var timeSeries = timeSeriesForecastDataSamples.Select(x => x.TimeSeries);
         // add all TS instances to the scenario container to solve problem with missing TS instance reference for result set
-        AddTimeSeriesInstancesToContainer(timeSeries);
+        AddTimeSeriesInstancesToContainer(timeSeriesForecastDataSamples.Select(x => x.TimeSeries));
 
         // The save always targets the scenario container, whatever container the caller passed, so
         // forecasts written through this manager are later found by the scenario branch of the
         // read methods.
-        var result =
-            await timeSeriesForecastManager.SaveDataSamplesAsync(timeSeriesForecastDataSamples, scenarioContainer,
+        return await timeSeriesForecastManager.SaveDataSamplesAsync(timeSeriesForecastDataSamples, scenarioContainer,
                 cancellationToken).ConfigureAwait(false);
-        return result;
 
     }
     

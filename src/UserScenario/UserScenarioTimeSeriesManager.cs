@@ -102,10 +102,9 @@ public class UserScenarioTimeSeriesManager : UserScenarioTimeSeriesManagerBase, 
         // Change notices are pushed before the samples are stored, so a failing save still leaves
         // the notices sent.
         await PushObservedTimeSeriesSimulationChanges(timeSeriesDataSamples, cancellationToken).ConfigureAwait(false);
-        var s = timeSeriesDataSamples.Select(x => x.TimeSeries);
         // Registering the series in the scenario container makes later reads of them come from the
         // scenario store rather than the parent or fallback.
-        AddTimeSeriesInstancesToContainer(s);
+        AddTimeSeriesInstancesToContainer(timeSeriesDataSamples.Select(x => x.TimeSeries));
         return await timeSeriesManager.SaveDataSamplesAsync<TValue>(timeSeriesDataSamples, scenarioContainer, cancellationToken).ConfigureAwait(false);
     }
 

@@ -126,13 +126,11 @@ namespace FendaVia.Influx.Scenario.MultiScenario.Rainfall.Execution
             {
                 executionStartInfo = InitializeStartInformation(executionContext);
 
-                string computingTimeSeries = StringHelper.FormatInvariantCulture(RainfallResources.ComputingRainfall, new object[] { executionStartInfo.ComputationInformation.StartTime, executionStartInfo.ComputationInformation.EndTime });
-                executionContext.Progress.ReportProgress(10, computingTimeSeries);
+                executionContext.Progress.ReportProgress(10, StringHelper.FormatInvariantCulture(RainfallResources.ComputingRainfall, executionStartInfo.ComputationInformation.StartTime, executionStartInfo.ComputationInformation.EndTime));
 
                 RainfallComputationItems[] results = Run(executionContext, executionStartInfo);
 
-                string savingRainfallResult = RainfallResources.SavingRainfallResult;
-                executionContext.Progress.ReportProgress(90, savingRainfallResult);
+                executionContext.Progress.ReportProgress(90, RainfallResources.SavingRainfallResult);
 
                 SaveResults(executionContext, executionStartInfo, results);
 
@@ -196,15 +194,14 @@ namespace FendaVia.Influx.Scenario.MultiScenario.Rainfall.Execution
                     // "A1_M7_Radar".
                     if (areaWithRainSetting.IsSavedAsTableTimeseries)
                     {
-                        var tag = StringHelper.FormatInvariantCulture("{0}_{1}_{2}", new object[] { areaWithRainSetting.Area.Id, rainfallModel.Id, inputResults.Name });
+                        var tag = StringHelper.FormatInvariantCulture("{0}_{1}_{2}", areaWithRainSetting.Area.Id, rainfallModel.Id, inputResults.Name);
                         SaveAsTableTimeseries(tag, context, inputResults, dispatcher, areaWithRainSetting.Area);
                     }
                     else
                     {
                         // Areas whose parent is saved as a table are written through the parent's
                         // table, so they are skipped here to avoid writing them twice.
-                        var isParentSavedAsTableTimeseries = areaWithRainSetting.Area.IsParentSavedAsTableTimeseries(context.EntityStore);
-                        if (isParentSavedAsTableTimeseries)
+                        if (areaWithRainSetting.Area.IsParentSavedAsTableTimeseries(context.EntityStore))
                         {
                             continue;
                         }
@@ -237,8 +234,7 @@ namespace FendaVia.Influx.Scenario.MultiScenario.Rainfall.Execution
                 new TableTimeSeriesColumn("Value", TableTimeSeriesColumnDataType.Double)
             };
 
-            IEnumerable<DateTime> execTimes = inputResults.GetTimes(areas);
-            foreach (DateTime execTime in execTimes)
+            foreach (DateTime execTime in inputResults.GetTimes(areas))
             {
                 IEnumerable<AreaSample> execSamples = inputResults.GetSamples(execTime, areas);
 
@@ -341,8 +337,7 @@ namespace FendaVia.Influx.Scenario.MultiScenario.Rainfall.Execution
                 ExportFolder = startInfo.ModelExecution.RunDirectory
             };
 
-            RainfallComputationItems[] results = computationService.ComputeRainfall(computeContext);
-            return results;
+            return computationService.ComputeRainfall(computeContext);
         }
 
         private RainfallExecutionStartInfo InitializeStartInformation(IInfluxTaskExecutionContext executionContext)
