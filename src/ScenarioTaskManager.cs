@@ -213,12 +213,12 @@ namespace FendaVia.Influx.Scenario
         }
         private void PushNotifications()
         {
-            this.notificationManager.Notify("Scenarios", new ScenarioNotification());
+            this.notificationManager.Notify(ScenarioNotification.NotificationThreadName, new ScenarioNotification());
         }
         private void PushTaskProgressNotifications()
         {
             ScenarioTaskInfo[] infos = this.GetTasks();
-            this.notificationManager.Notify("Scenarios", new ScenarioProgressNotification(infos));
+            this.notificationManager.Notify(ScenarioNotification.NotificationThreadName, new ScenarioProgressNotification(infos));
         }
         private void DeleteBackgroundTask()
         {

@@ -32,10 +32,10 @@ public class ScenarioTimeSeriesAssociationResponse
         // Order matters to consumers: copied, then editable, then model-result, then calculated
         // series. Each item carries the same kind string used for the lookup, so the kind appears
         // in the response.
-        Series.AddRange(information.GetTimeSeriesForType("CopiedSerie").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "CopiedSerie")));
-        Series.AddRange(information.GetTimeSeriesForType("EditableSerie").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "EditableSerie")));
-        Series.AddRange(information.GetTimeSeriesForType("ModelResult").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "ModelResult")));
-        Series.AddRange(information.GetTimeSeriesForType("CalculatedSerie").Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, "CalculatedSerie")));
+        Series.AddRange(information.GetTimeSeriesForType(ScenarioTimeSeriesAssociatedManager.CopiedSerie).Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, ScenarioTimeSeriesAssociatedManager.CopiedSerie)));
+        Series.AddRange(information.GetTimeSeriesForType(ScenarioTimeSeriesAssociatedManager.EditableSerie).Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, ScenarioTimeSeriesAssociatedManager.EditableSerie)));
+        Series.AddRange(information.GetTimeSeriesForType(ScenarioTimeSeriesAssociatedManager.ModelResult).Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, ScenarioTimeSeriesAssociatedManager.ModelResult)));
+        Series.AddRange(information.GetTimeSeriesForType(ScenarioTimeSeriesAssociatedManager.CalculatedSerie).Select(ts => ScenarioTimeSeriesAssociationMapper.ToTimeSeriesInformationResponse(ts, ScenarioTimeSeriesAssociatedManager.CalculatedSerie)));
     }
 
     #endregion

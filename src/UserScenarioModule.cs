@@ -33,7 +33,7 @@ namespace FendaVia.Influx.Scenario
             setup.RegisterEntityStoreService<IScenarioViewService, ScenarioViewService>();
             setup.RegisterEntityStoreService<IMultiScenarioViewContentAdapter, MultiScenarioViewContentAdapter>();
             setup.RegisterEntityStoreService<IClientContentModifier, MultiScenarioClientContentModifier>();
-            ModuleRegistrationMediator.RegisterClientModuleName("ScenarioModule");
+            ModuleRegistrationMediator.RegisterClientModuleName(Consts.ScenarioClientModuleName);
         }
         public override void Starting(IExecutionApplicationModuleStartingContext context)
         {

@@ -13,7 +13,7 @@ public sealed class MultiScenarioInfluxTimeSeriesDataContainerCriteriaProvider :
         // container.
         return new InfluxTimeSeriesDataContainerCriteria
         {
-            ContainersNames = new List<string> { DefaultContainerName, "MultiScenario_" }
+            ContainersNames = new List<string> { DefaultContainerName, Consts.MultiScenarioPrefix }
         };
     }
 }

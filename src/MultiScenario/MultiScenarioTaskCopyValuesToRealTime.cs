@@ -35,7 +35,7 @@ public class MultiScenarioTaskCopyValuesToRealTime : IScenarioTask
 	public string? TaskName => multiScenario.DisplayName + " - " + MultiScenarioResourcesUI.MultiScenarioTaskCopyValuesToRealTimeTaskName;
 
 	/// <inheritdoc />
-	public string NotificationName => "PredefinedScenarioTaskInfo";
+	public string NotificationName => ScenarioTaskManager.PredefinedScenarioTaskNotificationName;
 
 	/// <inheritdoc />
 	public bool IsCompleted { get; set; }

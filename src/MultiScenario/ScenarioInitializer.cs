@@ -47,7 +47,7 @@ public sealed class ScenarioInitializer
 		foreach (var scenario in scenarios.Where(s => !s.IsDefaultScenario).ToList())
 		{
 			// Register Simulation
-			var em2sSimulationUniqueName = $"MultiScenario_{scenario.Id}";
+			var em2sSimulationUniqueName = $"{Consts.MultiScenarioPrefix}{scenario.Id}";
 			// The name is derived from the scenario id, so a rerun finds the simulation added
 			// earlier instead of adding a second one; SingleOrDefault throws if two share the
 			// name.

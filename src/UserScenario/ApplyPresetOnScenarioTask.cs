@@ -32,7 +32,7 @@ public class ApplyPresetOnScenarioTask : UserScenarioTask
     public int ScenarioToCopyToSimulationId { get; set; }
     public DateTime CopiedDataStartTime { get; set; }
     public DateTime CopiedDataEndTime { get; set; }
-    public override string NotificationName => "PresetTaskInfo";
+    public override string NotificationName => ScenarioTaskManager.PresetTaskNotificationName;
 
     /// <summary>
     /// Order matters: scenario data and forecasts are deleted before the preset is copied, so the

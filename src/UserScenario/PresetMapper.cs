@@ -9,8 +9,8 @@ namespace FendaVia.Influx.Scenario.UserScenario
     {
         internal static PresetResponse ToPresetResponse(this InfluxUserSimulationDatabase simulation, UserScenarioTemplate template, bool canManage)
         {
-            ValidationHelper.IsNotNull(simulation, "simulation");
-            ValidationHelper.IsNotNull(template, "template");
+            ValidationHelper.IsNotNull(simulation, nameof(simulation));
+            ValidationHelper.IsNotNull(template, nameof(template));
 
             return new PresetResponse
             {

@@ -46,7 +46,7 @@ namespace FendaVia.Influx.Scenario.UserScenario
 
         public override InfluxUserSimulationStatus StatusFlagToApplyOnSuccess => InfluxUserSimulationStatus.PresetComputed;
 
-        public override string NotificationName => "PresetTaskInfo";
+        public override string NotificationName => ScenarioTaskManager.PresetTaskNotificationName;
 
         /// <summary>
         /// Runs under the context's cancellation token, so cancelling stops the copy between

@@ -12,7 +12,7 @@ namespace FendaVia.Influx.Scenario.UserScenario
         /// </summary>
         internal static UserScenarioInfo ToUserScenarioInfo(this CreateUserScenarioRequest createUserScenarioRequest)
         {
-            ValidationHelper.IsNotNull(createUserScenarioRequest, "createUserScenarioRequest");
+            ValidationHelper.IsNotNull(createUserScenarioRequest, nameof(createUserScenarioRequest));
 
             return new UserScenarioInfo
             {

@@ -60,7 +60,7 @@ namespace FendaVia.Influx.Scenario.UserScenario
         /// </summary>
         public string TaskName => $"{this.SimulationName} - {this.OperationName}";
 
-        public virtual string NotificationName => "UserScenarioTaskInfo";
+        public virtual string NotificationName => ScenarioTaskManager.UserScenarioTaskNotificationName;
 
         /// <summary>
         /// Settable from outside; the class itself never changes it.

@@ -277,7 +277,7 @@ public class UserScenarioTaskInitialization : UserScenarioTask
             {
                 Start = (referenceDateTime - template.HindcastHorizon).TruncateMillisecond(),
                 End = (referenceDateTime + template.ForecastHorizon).TruncateMillisecond(),
-                TranslationDuration = TimeSpan.FromMinutes(0),
+                TranslationDuration = TimeSpan.Zero,
                 ReferenceTime = referenceDateTime.TruncateMillisecond()
             };
         }
