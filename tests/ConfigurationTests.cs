@@ -17,7 +17,7 @@ using ScenarioHost;
 
 namespace FendaVia.Influx.Scenario.Tests;
 
-/// <summary>Issue 9: configuration-version validation, configurator forms and tree, client module name and custom services.</summary>
+/// <summary>Configuration-version validation, configurator forms and tree, client module name and custom services.</summary>
 public class ConfigurationTests : IClassFixture<ConfigurationTests.HostFixture>
 {
     // The resource texts (src/**/*.resx), as the entities and the validator report them.

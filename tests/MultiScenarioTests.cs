@@ -18,7 +18,7 @@ using ScenarioHost;
 
 namespace FendaVia.Influx.Scenario.Tests;
 
-/// <summary>Issue 6: multi-scenario simulations, scenario listings, scenario-scoped series, apply to real time, task runner launcher, container criteria.</summary>
+/// <summary>Multi-scenario simulations, scenario listings, scenario-scoped series, apply to real time, task runner launcher, container criteria.</summary>
 public class MultiScenarioTests
 {
     private static readonly DateTime From = DateTime.UtcNow.AddDays(-1), To = DateTime.UtcNow.AddDays(1);

@@ -12,7 +12,7 @@ using FendaVia.Influx.TimeSeries;
 
 namespace FendaVia.Influx.Scenario.Tests;
 
-/// <summary>Issue 8: the registered IScenarioViewService adapts dashboards and details pages to compared simulations.</summary>
+/// <summary>The registered IScenarioViewService adapts dashboards and details pages to compared simulations.</summary>
 public class ScenarioViewTests
 {
     // A chart (scalar Inflow forecast serie, an entity-attached serie with null options, a UD serie pinned to a scenario) and a table.
